@@ -10,7 +10,7 @@ internal const int MaxProducts=1000;internal readonly Database Db;private readon
 /// never receives the object.
 /// </summary>
 internal Shop(string path,bool demo=false){this.demo=demo;Db=new Database(path,false);try{Initialize();if(demo&&Configured){UpgradeDemoPins();}}catch{Db.Dispose();throw;}}
-static void Require(bool ok,string message){if(!ok){throw new InvalidOperationException(message);}}
+internal static void Require(bool ok,string message){if(!ok){throw new InvalidOperationException(message);}}
 internal static string Now(){return DateTimeOffset.Now.ToString("o");}
 /// <summary>
 /// Only digits and one decimal point are accepted, read with the invariant culture, so no sign, no
@@ -94,7 +94,7 @@ internal void ClearCart(){Require(OpenShift!="","Open a shift before changing th
 /// PBKDF2-HMAC-SHA1 with 120000 rounds and 32 bytes. If CNG is unavailable, Rfc2898DeriveBytes
 /// gives the same output, since it also defaults to HMAC-SHA1.
 /// </summary>
-static string Hash(string pin,byte[] salt){IntPtr h;if(BCryptOpenAlgorithmProvider(out h,"SHA1",null,8)==0){var p=Encoding.UTF8.GetBytes(pin);var o=new byte[32];try{if(BCryptDeriveKeyPBKDF2(h,p,p.Length,salt,salt.Length,120000,o,o.Length,0)==0){return Convert.ToBase64String(o);}}finally{Array.Clear(p,0,p.Length);Array.Clear(o,0,o.Length);BCryptCloseAlgorithmProvider(h,0);}}using(var d=new Rfc2898DeriveBytes(pin,salt,120000)){return Convert.ToBase64String(d.GetBytes(32));}}
+static string Hash(string pin,byte[] salt){IntPtr h=IntPtr.Zero;bool cng;try{cng=BCryptOpenAlgorithmProvider(out h,"SHA1",null,8)==0;}catch(DllNotFoundException){cng=false;}if(cng){var p=Encoding.UTF8.GetBytes(pin);var o=new byte[32];try{if(BCryptDeriveKeyPBKDF2(h,p,p.Length,salt,salt.Length,120000,o,o.Length,0)==0){return Convert.ToBase64String(o);}}finally{Array.Clear(p,0,p.Length);Array.Clear(o,0,o.Length);BCryptCloseAlgorithmProvider(h,0);}}using(var d=new Rfc2898DeriveBytes(pin,salt,120000)){return Convert.ToBase64String(d.GetBytes(32));}}
 /// <summary>
 /// Stored as "base64(16-byte random salt).base64(hash)".
 /// </summary>
