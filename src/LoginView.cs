@@ -37,7 +37,7 @@ namespace Privovik.Pos {
         private static Label Caption(string text,float size,bool bold,Color color) {
             return new Label {Text=text,AutoSize=true,Font=Brand.Type(size,bold),ForeColor=color,Margin=new Padding(4,4,8,4)};
         }
-        internal void FocusPin() { pin.Select(); }
+        internal void FocusPin() { pin.Focus(); }
         /// <summary>
         /// A wrong or empty PIN clears the box, puts the caret back and throws the message that
         /// Unlock shows; signedIn is called only for the right PIN.
@@ -45,7 +45,7 @@ namespace Privovik.Pos {
         internal void SignIn() {
             var chosen=(Shop.Account)account.SelectedItem; string entered=pin.Text;
             if(entered!="" && shop.Login(chosen.IsOwner,entered)) { signedIn(chosen.IsOwner); return; }
-            pin.Clear(); pin.Select();
+            pin.Clear(); pin.Focus();
             throw new InvalidOperationException(entered=="" ? "Enter your PIN." : "That PIN does not open the "+chosen+" account.");
         }
 
