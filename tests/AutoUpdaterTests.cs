@@ -31,7 +31,7 @@ namespace Privovik.Pos {
                     Assert.True(tray.Visible);
                     Assert.Contains("1.0.3", tray.BalloonTipText);
                 }
-                using (var tray = Check(scratch, "{\"version\":\"" + Application.ProductVersion + "\",\"download\":\"https://example.invalid/get\"}")) Assert.False(tray.Visible);
+                using (var tray = Check(scratch, "{\"version\":\"1.0.2\",\"download\":\"https://example.invalid/get\"}")) Assert.False(tray.Visible);
                 using (var tray = Check(scratch, "<html>not a feed</html>")) Assert.False(tray.Visible);
             }
         }
