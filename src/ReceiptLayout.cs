@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Printing;
-using System.IO;
 
 namespace Privovik.Pos {
     /// <summary>
@@ -12,14 +11,6 @@ namespace Privovik.Pos {
         internal const int LogoHeight=90;
         internal static Font TextFont() { return new Font("Courier New",9.5f); }
 
-        /// <summary>
-        /// An empty logo setting gives null. The copy into a Bitmap lets the stream go at once.
-        /// </summary>
-        internal static Image Logo(SaleReceipt receipt) {
-            if(receipt.Logo=="") return null;
-            using(var bytes=new MemoryStream(Convert.FromBase64String(receipt.Logo)))
-                using(var image=Image.FromStream(bytes)) return new Bitmap(image);
-        }
         /// <summary>
         /// Draws lines first to last of the receipt text from top; the logo only goes above the
         /// first line. Returns the y below what was drawn.
@@ -40,7 +31,7 @@ namespace Privovik.Pos {
         internal static PrintDocument Document(SaleReceipt receipt) {
             var document=new PrintDocument {DocumentName="Receipt "+receipt.Reference};
             int next=0; Image logo=null;
-            document.BeginPrint+=delegate { next=0; logo=Logo(receipt); };
+            document.BeginPrint+=delegate { next=0; logo=Till.MerchantMark(receipt.Logo); };
             document.EndPrint+=delegate { if(logo!=null) logo.Dispose(); };
             document.PrintPage+=delegate(object sender,PrintPageEventArgs e) {
                 var m=e.MarginBounds; int count=receipt.PlainText().Split('\n').Length;

@@ -9,7 +9,7 @@ namespace Privovik.Pos {
         private const int SlipWidth=420;
         public ReceiptPreview(SaleReceipt receipt) {
             AutoScroll=true; BackColor=Brand.Ice; TabStop=true; AccessibleName="Receipt "+receipt.Reference;
-            var logo=ReceiptLayout.Logo(receipt);
+            var logo=Till.MerchantMark(receipt.Logo);
             var slip=new Panel {BackColor=Color.White,Width=SlipWidth,Top=16};
             slip.Paint+=delegate(object sender,PaintEventArgs e) { ReceiptLayout.Draw(e.Graphics,receipt,logo,20,20,SlipWidth-40,0,int.MaxValue); };
             using(var canvas=new Bitmap(1,1)) using(var g=Graphics.FromImage(canvas)) slip.Height=(int)ReceiptLayout.Draw(g,receipt,logo,20,20,SlipWidth-40,0,int.MaxValue)+24;

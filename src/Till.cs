@@ -165,8 +165,7 @@ namespace Privovik.Pos {
   /// the image's whole life. Copying into a new Bitmap lets both the stream and the decoded image
   /// be disposed here. Text that is not valid Base64 throws FormatException.
   /// </summary>
-  System.Drawing.Image MerchantMark() {
-   string encoded = shop.Setting("merchant_logo");
+  internal static System.Drawing.Image MerchantMark(string encoded) {
    if (encoded == "") return null;
    using (var bytes = new System.IO.MemoryStream(Convert.FromBase64String(encoded)))
     using (var image = System.Drawing.Image.FromStream(bytes))
@@ -179,7 +178,7 @@ namespace Privovik.Pos {
   /// </summary>
   void RefreshShopMark() {
    var previous = shopMark.Image;
-   shopMark.Image = MerchantMark();
+   shopMark.Image = MerchantMark(shop.Setting("merchant_logo"));
    shopMark.Visible = shopMark.Image != null;
    if (previous != null) previous.Dispose();
   }

@@ -75,7 +75,7 @@ namespace Privovik.Pos {
         /// The radius must not exceed half the width or height, or the corner arcs overlap.
         /// </summary>
         private static void Box(Graphics g,int x,int y,int w,int h,int r,Color fill,Color edge) {
-            using(var p=new GraphicsPath(){}) { int d=r*2; p.AddArc(x,y,d,d,180,90); p.AddArc(x+w-d,y,d,d,270,90); p.AddArc(x+w-d,y+h-d,d,d,0,90); p.AddArc(x,y+h-d,d,d,90,90); p.CloseFigure();
+            using(var p=Brand.RoundedRect(new Rectangle(x,y,w,h),r)) {
                 using(var b=new SolidBrush(fill)) g.FillPath(b,p); using(var pen=new Pen(edge)) g.DrawPath(pen,p);
             }
         }
