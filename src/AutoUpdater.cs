@@ -28,7 +28,10 @@ namespace Privovik.Pos {
                     if(latest<=new Version(Application.ProductVersion)) return;
                     owner.BeginInvoke((Action)delegate {
                         // One click handler for the life of the icon; Tag holds the page of the latest notice.
-                        if(tray.Tag==null) tray.BalloonTipClicked+=delegate { Process.Start(new ProcessStartInfo(Convert.ToString(tray.Tag)) {UseShellExecute=true}); };
+                        if(tray.Tag==null) tray.BalloonTipClicked+=delegate {
+                            try { Process.Start(new ProcessStartInfo(Convert.ToString(tray.Tag)) {UseShellExecute=true}); }
+                            catch(System.ComponentModel.Win32Exception) { MessageBox.Show(owner,"Open "+tray.Tag+" in your browser to download the update.","AldaRo"); }
+                        };
                         tray.Tag=download; tray.Visible=true;
                         tray.BalloonTipTitle="AldaRo update"; tray.BalloonTipText="AldaRo "+latest+" is available. Click here to download it.";
                         tray.ShowBalloonTip(15000);
