@@ -25,9 +25,10 @@ var cmd=c.CreateCommand();cmd.CommandText=text.ToString();cmd.Transaction=tx;for
 internal string One(string sql,params object[] args){using(var cmd=Command(sql,args)){return Text(cmd.ExecuteScalar());}}
 internal List<string[]> Run(string sql,params object[] args){var rows=new List<string[]>();using(var cmd=Command(sql,args))using(var r=cmd.ExecuteReader()){while(r.Read()){var row=new string[r.FieldCount];for(int i=0;i<row.Length;i++){row[i]=Text(r.GetValue(i));}rows.Add(row);}}return rows;}
 /// <summary>
-/// Any exception rolls the whole action back before it is rethrown.
+/// Any exception rolls the whole action back before it is rethrown. Called inside another Atomic,
+/// the action joins that transaction, so its failure also undoes the outer one.
 /// </summary>
-internal void Atomic(Action action){tx=c.BeginTransaction();try{action();tx.Commit();}catch{tx.Rollback();throw;}finally{tx.Dispose();tx=null;}}
+internal void Atomic(Action action){if(tx!=null){action();return;}tx=c.BeginTransaction();try{action();tx.Commit();}catch{tx.Rollback();throw;}finally{tx.Dispose();tx=null;}}
 /// <summary>
 /// SQLite's online backup replaces everything in target with this database.
 /// </summary>

@@ -513,10 +513,13 @@ namespace Privovik.Pos {
    type.SelectedIndexChanged += delegate { qty.Enabled = type.Text == "Goods"; };
    form.Controls.Add(Brand.Button("Save item", delegate {
      long unitCost = cost.Text.Trim() == "" ? 0 : Shop.Amount(cost.Text);
+     // One transaction, so an item whose barcode is refused is not saved either.
+     shop.Db.Atomic(delegate {
      shop.AddProduct(name.Text, type.Text, Shop.Amount(price.Text), type.Text == "Goods"
        ? int.Parse(qty.Text) : 0, unitCost);
      if (barcode.Text.Trim() != "")
       shop.SaveBarcode(long.Parse(shop.Db.One("SELECT id FROM product WHERE name=?", name.Text.Trim())), barcode.Text);
+     });
      Inventory(); }, true));
    PlaceCenter(page, form); name.Focus();
   }

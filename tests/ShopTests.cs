@@ -54,6 +54,11 @@ namespace Privovik.Pos {
                 Assert.Equal("0", shop.Db.One("SELECT stock FROM product WHERE name='Photocopy'"));
                 Assert.Equal("Select a stock item.", Assert.Throws<InvalidOperationException>(() => shop.Receive(Product(shop, "Photocopy"), 1)).Message);
                 Assert.Throws<InvalidOperationException>(() => shop.AddProduct("Free", "Goods", 0, 1));
+                // New item saves the item and its barcode together: a barcode already in use keeps the item out too.
+                shop.SaveBarcode(Product(shop, "Sugar 1 kg"), "6001234");
+                Assert.Equal("That barcode is already assigned to another item.", Assert.Throws<InvalidOperationException>(() => shop.Db.Atomic(() => {
+                    shop.AddProduct("Tea 100 g", "Goods", 6000, 5); shop.SaveBarcode(Product(shop, "Tea 100 g"), "6001234"); })).Message);
+                Assert.Equal("", shop.Db.One("SELECT id FROM product WHERE name='Tea 100 g'"));
                 shop.Db.Run("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i+1 FROM n WHERE i<998) INSERT INTO product(name,kind,price,stock) SELECT 'Item '||i,'Goods',100,0 FROM n");
                 Assert.Equal("Mwanzo supports up to 1,000 products and services.",
                     Assert.Throws<InvalidOperationException>(() => shop.AddProduct("One more", "Goods", 100, 0)).Message);
