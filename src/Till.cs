@@ -41,7 +41,7 @@ namespace Privovik.Pos {
     // clamps a 200-px measurement to 30.
     Action sizeIdentity = delegate {
      // A dock-right label must have an explicit width to sit beside the shop mark.
-     int measured = System.Windows.Forms.TextRenderer.MeasureText(header.Text, header.Font).Width
+     int measured = TextRenderer.MeasureText(header.Text, header.Font).Width
        + header.Padding.Horizontal
        + (header.Text == "Mwanzo" ? Brand.S(38) : Brand.S(16));
      int available = top.ClientSize.Width - top.Padding.Horizontal - mark.Width
@@ -58,7 +58,7 @@ namespace Privovik.Pos {
     // The text is right-aligned, so it starts at Width - Padding.Right - text width. The 22-px
     // icon starts 32 px further left, inside the 38 px reserved by sizeIdentity.
     int iconX = header.Width - header.Padding.Right
-      - System.Windows.Forms.TextRenderer.MeasureText(header.Text, header.Font).Width
+      - TextRenderer.MeasureText(header.Text, header.Font).Width
       - Brand.S(32);
     LoginView.Icon(e.Graphics, "contact", Brand.Navy, iconX,
       (header.Height - Brand.S(22)) / 2, Brand.S(22));
