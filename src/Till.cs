@@ -473,7 +473,7 @@ namespace Privovik.Pos {
     column.Controls.Add(Brand.Button("New item", delegate { NewItem(); }, true));
     column.Controls.Add(Brand.Button("Cancel", delegate { Inventory(); })); PlaceCenter(page, column); return;
    }
-   var item = Options(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(goods, p => p[1])));
+   var item = Options(goods.Select(p => p[1]).ToArray());
    // FindIndex returns -1 when preferred is 0 or not a Goods item, and Math.Max turns that into
    // the first entry.
    item.Width = 280; item.SelectedIndex = Math.Max(0, goods.FindIndex(p => long.Parse(p[0]) == preferred));
